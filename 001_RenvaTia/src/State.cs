@@ -41,9 +41,9 @@ namespace RenvaTia
         /// </summary>
         public State(dynamic defaulst_value)
         {
-            // Only a write_format of exactly "mat" selects materix; a missing key or any other
-            // value gives p2f.
-            this.writeFormat = (defaulst_value.write_format != null && defaulst_value.write_format.value == "mat") ? Wrapper.WriteFormat.materix : Wrapper.WriteFormat.p2f;
+            // Only a write_format of exactly "mat" selects VNAKIT_MAT_FORMAT; a missing key or any other
+            // value gives VNAKIT_CSV_FORMAT.
+            this.writeFormat = (defaulst_value.write_format != null && defaulst_value.write_format.value == "mat") ? Wrapper.WriteFormat.VNAKIT_MAT_FORMAT : Wrapper.WriteFormat.VNAKIT_CSV_FORMAT;
             this.outputPath = GetDefaultValue(defaulst_value.output_path, "C:\\temp");
             this.startFreq = GetDefaultValue(defaulst_value.start_freq, 50);
             this.stopFreq = GetDefaultValue(defaulst_value.stop_freq, 6000);

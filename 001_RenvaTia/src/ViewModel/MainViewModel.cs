@@ -1098,7 +1098,7 @@ namespace RenvaTia.ViewModel
                 vnaKit.SetConfigFile(".config");
 
                 VNAKIT_RESULT result = vnaKit.Init();
-                if (result != VNAKIT_RESULT.VNAKIT_RESULT_SUCCESS)
+                if (result != VNAKIT_RESULT.VNAKIT_SUCCESS)
                 {
                     // A non-success result becomes an exception, so it reaches WriteError like
                     // other failures and the indicator below stays inactive.
@@ -1125,6 +1125,7 @@ namespace RenvaTia.ViewModel
             // IsRun is set, which gates SaveResultCommand.
             this.OpenProgressBarRequest?.Invoke(this, EventArgs.Empty);
             this.IsRun = true;
+            SaveResultCommand.RaiseCanExecuteChanged();
 
             log.Info("Run end");
         }
@@ -1254,7 +1255,7 @@ namespace RenvaTia.ViewModel
             log.Debug(string.Format(" numFreqPoints = {0}", this.NumberOfPoints));
             log.Debug(string.Format(" rbw_khz = {0}", this.RBW));
 
-            Mode mode = this.IsSinglePort ? Mode.VNAKIT_ONE_PORT_MODE : Mode.VNAKIT_TWO_PORT_MODE;
+            Mode mode = this.IsSinglePort ? Mode.VNAKIT_MODE_ONE_PORT : Mode.VNAKIT_MODE_TWO_PORTS;
             log.Debug(string.Format(" mode = {0}", mode));
 
             // Port6 is used only when port B is selected in dual-port mode. Otherwise Port3 is

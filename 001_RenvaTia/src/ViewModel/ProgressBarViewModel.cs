@@ -58,7 +58,7 @@ namespace RenvaTia.ViewModel
                 log.Info($"ApplySettings");
                 Status = "Applying Settings...";
                 var ret = MainVM.vnaKit.ApplySettings(MainVM.CreateSetting());
-                if (ret != VNAKIT_RESULT.SUCCESS)
+                if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
                     throw new Exception("ApplySettings error:" + ret);
                 // With NumOfRecordings at zero or below, nothing is recorded and the bar goes
                 // straight to 100.
@@ -67,12 +67,12 @@ namespace RenvaTia.ViewModel
                     log.Info($"Iteration {i}: Recored");
                     Status = "Recording...";
                     ret = MainVM.vnaKit.Record();
-                    if (ret != VNAKIT_RESULT.SUCCESS)
+                    if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
                         throw new Exception("Recored error:" + ret);
 
                     log.Info($"WriteRecording({MainVM.OutputPath},{MainVM.WriteFormat})");
                     ret = MainVM.vnaKit.WriteRecording(MainVM.OutputPath, MainVM.WriteFormat);
-                    if (ret != VNAKIT_RESULT.SUCCESS)
+                    if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
                         throw new Exception("WriteRecording error:" + ret);
                     // Abort is checked only after a sweep is written, so the current sweep is
                     // always completed and saved before the loop stops.
@@ -85,7 +85,7 @@ namespace RenvaTia.ViewModel
                 // Also reached after an abort, so the kit is still put into standby.
                 ProgressBarValue = 100;
                 ret = MainVM.vnaKit.EnterStandbyMode();
-                if (ret != VNAKIT_RESULT.SUCCESS)
+                if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
                     throw new Exception("Enter to standby mode failed:" + ret);
 
                 log.Info($"End progress bar run");

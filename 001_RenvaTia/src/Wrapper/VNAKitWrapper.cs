@@ -83,7 +83,7 @@ namespace RenvaTia.Wrapper
             // A failed validation is only logged. The settings are still passed to ApplySettings,
             // and only that call's result reaches the caller.
             var res = VNAKit.VNAKit.ValidateSettings(VNAKitSettings);
-            if (res != VNAKit.VNAKIT_SETTINGS_STATUS.VALID)
+            if (res != VNAKit.VNAKIT_SETTINGS_STATUS.VNAKIT_SETTINGS__VALID)
                 log.Error($"Validation failed !!! - {res.ToString()}");
             return VnaKitResult2Warpper(VNAKit.VNAKit.ApplySettings(VNAKitSettings));
 		}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RenvaTia
+{
+    public partial class App : Application
+    {
+    }
+}

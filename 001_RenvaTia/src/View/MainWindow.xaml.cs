@@ -1,0 +1,17 @@
+using RenvaTia.ViewModel;
+using System.Windows;
+
+namespace RenvaTia.View
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            var main = (MainViewModel)DataContext;
+            // A new progress view model per run, since its abort flag is reset only by its constructor.
+            main.OpenProgressBarRequest += (s, e) => new ProgressBarWindow(new ProgressBarViewModel(main)) { Owner = this }.ShowDialog();
+            Closed += (s, e) => main.CloseWindowCommand.Execute(null);
+        }
+    }
+}
