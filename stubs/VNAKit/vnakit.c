@@ -243,7 +243,7 @@ int VNAKit_GetResult_NoStruct(Complex *resultBuffer, int nRxTrs, int nFrequencie
     RETURN(SUCCESS);
 }
 
-/* One line of values; part 0 the frequencies, 1 the real parts, 2 the imaginary parts of a row */
+/* One value to write: part 0 the frequency, 1 the real part, 2 the imaginary part of a row's cell */
 static double value(int part, int row, int i)
 {
     int n = applied.freqRange.numFreqPoints;
