@@ -1300,10 +1300,10 @@ namespace RenvaTia.ViewModel
             this.OutputPath = state.outputPath;
             this.StartFreq = state.startFreq;
             this.StopFreq = state.stopFreq;
-            // NumberOfPoints is set before RBW. It is clamped against the current point limit
-            // first; the new RBW then recomputes NumberOfPointsMax and may clamp it again.
-            this.NumberOfPoints = state.numOfPoints;
+            // RBW is set before NumberOfPoints, so the point count is clamped against the
+            // NumberOfPointsMax of the state's own RBW; it then narrows RBWMin as before.
             this.RBW = state.RBW;
+            this.NumberOfPoints = state.numOfPoints;
             this.PowerLevel = state.powerLevel;
             // Single-port mode forces IsPortA true, and the txPort lines below then set the final
             // selection and indicators. Only 1 and 2 are recognised for numOfPorts and txPort;
