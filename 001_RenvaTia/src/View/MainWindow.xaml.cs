@@ -9,7 +9,7 @@ namespace RenvaTia.View
         {
             InitializeComponent();
             var main = (MainViewModel)DataContext;
-            // A new progress view model per run, since its abort flag is reset only by its constructor.
+            // A new progress view model per run, so a run still finishing its sweep after Abort keeps its own flag.
             main.OpenProgressBarRequest += (s, e) => new ProgressBarWindow(new ProgressBarViewModel(main)) { Owner = this }.ShowDialog();
             Closed += (s, e) => main.CloseWindowCommand.Execute(null);
         }

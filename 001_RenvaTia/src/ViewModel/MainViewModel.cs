@@ -533,7 +533,8 @@ namespace RenvaTia.ViewModel
             {
                 var roundToStep = SnapToStep(value, StartFreqMin, FreqStepSize);
 
-                _startFreq = roundToStep;
+                // Snapped first, then clamped to [StartFreqMin, StartFreqMax], as StopFreq is.
+                _startFreq = Math.Min(StartFreqMax, Math.Max(StartFreqMin, roundToStep));
                 RaisePropertyChanged(nameof(StartFreq));
             }
         }
@@ -573,7 +574,7 @@ namespace RenvaTia.ViewModel
                 // A new point count can raise RBWMin, whose setter pushes RBW up to it. The RBW
                 // setter then recomputes NumberOfPointsMax, which may clamp the point count again.
                 // The equality guards in these setters end the chain.
-                RBWMin = vnaKit.GetMinRbwKhz_ForNPoints(value);
+                RBWMin = vnaKit.GetMinRbwKhz_ForNPoints(_numberOfPoints);
             }
         }
 
@@ -1203,7 +1204,9 @@ namespace RenvaTia.ViewModel
 
                 if (saveFileDialog != null)
                 {
-                    vnaKit.WriteRecording(saveFileDialog.FileName, this.WriteFormat);
+                    var result = vnaKit.WriteRecording(saveFileDialog.FileName, this.WriteFormat);
+                    if (result != VNAKIT_RESULT.VNAKIT_SUCCESS)
+                        throw new Exception("WriteRecording error:" + result);
                 }
             }
             catch (Exception ex)

@@ -38,6 +38,8 @@ namespace RenvaTia.ViewModel
             MainVM = mainVM; AbortCommand = new RelayCommand(() => { Abort(); }, () => true);
             InitWindowCommand = new RelayCommand(() =>
             {
+                // Each run starts unaborted, so an earlier Abort doesn't stop this one.
+                IsAbort = false;
                 // Run works off the UI thread, so the window is shown before any recording starts.
                 var runProg = new Task(() =>
                   Run(ref IsAbort)
