@@ -2,7 +2,7 @@
  * Stand-in for the kit's native library VNAKit.dll, the driver of a device these machines don't
  * have. It is not the device: it keeps the settings, checks them against fixed limits, computes a
  * recording from them and writes it as CSV or MAT files, so the program's own code can run.
- * Exports each EntryPoint that 002_VNAKit/src/VNAKit.cs declares, with the C calling convention.
+ * Exports each EntryPoint that VNAKit/src/VNAKit.cs declares, with the C calling convention.
  */
 #include <errno.h>
 #include <math.h>
