@@ -204,7 +204,7 @@ namespace VNAKit
     public class VNAKit
     {
         /// <summary>
-        /// GetRecordingResult uses the literal 6 for its row count, so these two must stay equal.
+        /// GetRecordingResult reads this many rows, one per port.
         /// </summary>
         public const int N_TR_PORTS = 6;
 
@@ -410,16 +410,16 @@ namespace VNAKit
             // The width comes from the actual frequency vector, not the requested point count,
             // because the device may add or drop points. This call throws if either the size query
             // or the vector query fails.
-            Complex[] resultBuffer = new Complex[6 * freqLength];
+            Complex[] resultBuffer = new Complex[N_TR_PORTS * freqLength];
             // These counts must describe resultBuffer exactly, because the native side fills it as
             // nRxTrs x nFrequenciesMeasured values.
-            VNAKIT_RESULT result = VNAKit_GetRecordingResult(resultBuffer, 6, freqLength);
+            VNAKIT_RESULT result = VNAKit_GetRecordingResult(resultBuffer, N_TR_PORTS, freqLength);
             Complex[,] resultBuffer2D;
             if (result == VNAKIT_RESULT.VNAKIT_SUCCESS)
             {
                 // Convert the 1D array to 2D
-                resultBuffer2D = new Complex[6, freqLength];
-                for (int i = 0; i < 6; i++)
+                resultBuffer2D = new Complex[N_TR_PORTS, freqLength];
+                for (int i = 0; i < N_TR_PORTS; i++)
                 {
                     for (int j = 0; j < freqLength; j++)
                     {
