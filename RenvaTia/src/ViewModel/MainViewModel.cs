@@ -157,8 +157,7 @@ namespace RenvaTia.ViewModel
         {
             get
             {
-                var s = string.Format("{0} dBm", this.PowerLevelMin);
-                return s;
+                return string.Format("{0} dBm", this.PowerLevelMin);
             }
         }
 
@@ -183,8 +182,7 @@ namespace RenvaTia.ViewModel
         {
             get
             {
-                var s = string.Format("{0} dBm", this.PowerLevelMax);
-                return s;
+                return string.Format("{0} dBm", this.PowerLevelMax);
             }
         }
 
@@ -421,13 +419,11 @@ namespace RenvaTia.ViewModel
                 // false.
                 if (isCsv == false)
                 {
-                    WriteFormat format = WriteFormat.VNAKIT_MAT_FORMAT;
-                   return format;
+                    return WriteFormat.VNAKIT_MAT_FORMAT;
                 }
                 else 
                 {
-                    WriteFormat format = WriteFormat.VNAKIT_CSV_FORMAT;
-                    return format;
+                    return WriteFormat.VNAKIT_CSV_FORMAT;
                 }
                 }
                 
@@ -516,10 +512,10 @@ namespace RenvaTia.ViewModel
             // even step count. Example: value 103.7, min 10, step 5 gives 18.74 steps, rounded to
             // 19, result 105.
             var snapSteps = Math.Round((value - minValue) / stepSize);
-            var graphRoundToStep = minValue + stepSize * snapSteps;
-            log.Debug(string.Format("SnapToStep(value:{0})=>{1}", value, graphRoundToStep));
+            var roundToStep = minValue + stepSize * snapSteps;
+            log.Debug(string.Format("SnapToStep(value:{0})=>{1}", value, roundToStep));
 
-            return graphRoundToStep;
+            return roundToStep;
         }
 
         private double _startFreq;
@@ -551,7 +547,7 @@ namespace RenvaTia.ViewModel
                 var roundToStep = SnapToStep(value, StopFreqMin, FreqStepSize);
 
                 // Snapped first, then clamped to [StopFreqMin, StopFreqMax].
-                _stopFreq = Math.Min(StopFreqMax, Math.Max(StopFreqMin, roundToStep)); ;
+                _stopFreq = Math.Min(StopFreqMax, Math.Max(StopFreqMin, roundToStep));
                 RaisePropertyChanged(nameof(StopFreq));
             }
         }
@@ -1331,13 +1327,13 @@ namespace RenvaTia.ViewModel
             state.outputPath = this.OutputPath;
             state.startFreq = this.StartFreq;
             state.stopFreq = this.StopFreq;
-            state.numOfPoints = Convert.ToInt32(this.NumberOfPoints);
+            state.numOfPoints = this.NumberOfPoints;
             state.RBW = this.RBW;
             state.powerLevel = this.PowerLevel;
             // Written as 1 or 2, the values UpdateState reads back.
             state.numOfPorts = this.IsDuelPort ? 2 : 1;
             state.txPort = this.IsPortB ? 2 : 1;
-            state.numOfRecording = Convert.ToInt32(this.NumOfRecordings);
+            state.numOfRecording = this.NumOfRecordings;
             state.enablLogger = this.EnableLogger;
             state.Ports = new int[] { Port1, Port2, Port3, Port4, Port5, Port6 };
             return state;

@@ -53,11 +53,11 @@ namespace RenvaTia.ViewModel
         {
             try
             {
-                log.Info($"start progress bar run");
+                log.Info("start progress bar run");
                 // The first 30 percent covers applying settings, and the remaining 70 is spread
                 // across the recordings.
                 ProgressBarValue = 30;
-                log.Info($"ApplySettings");
+                log.Info("ApplySettings");
                 Status = "Applying Settings...";
                 var ret = MainVM.vnaKit.ApplySettings(MainVM.CreateSetting());
                 if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
@@ -90,14 +90,14 @@ namespace RenvaTia.ViewModel
                 if (ret != VNAKIT_RESULT.VNAKIT_SUCCESS)
                     throw new Exception("Enter to standby mode failed:" + ret);
 
-                log.Info($"End progress bar run");
+                log.Info("End progress bar run");
                 Close();
             }
             catch (Exception e)
             {
                 // Any failure reports its message and closes the window. Standby is not attempted
                 // after an earlier failure.
-                MainVM.WriteError($"{e.Message}");
+                MainVM.WriteError(e.Message);
                 Abort();
             }
         }
