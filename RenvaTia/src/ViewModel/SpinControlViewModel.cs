@@ -42,7 +42,6 @@ namespace RenvaTia.ViewModel
         }
 
         public RelayCommand UpCommand { get; set; }
-        public RelayCommand DwonCommand { get; set; }
         public RelayCommand DownCommand { get; set; }
 
         public void Up()
