@@ -39,21 +39,21 @@ namespace RenvaTia
         /// <summary>
         /// A null argument fails at runtime on the first dynamic member access.
         /// </summary>
-        public State(dynamic defaulst_value)
+        public State(dynamic default_value)
         {
             // Only a write_format of exactly "mat" selects VNAKIT_MAT_FORMAT; a missing key or any other
             // value gives VNAKIT_CSV_FORMAT.
-            this.writeFormat = (defaulst_value.write_format != null && defaulst_value.write_format.value == "mat") ? Wrapper.WriteFormat.VNAKIT_MAT_FORMAT : Wrapper.WriteFormat.VNAKIT_CSV_FORMAT;
-            this.outputPath = GetDefaultValue(defaulst_value.output_path, "C:\\temp");
-            this.startFreq = GetDefaultValue(defaulst_value.start_freq, 50);
-            this.stopFreq = GetDefaultValue(defaulst_value.stop_freq, 6000);
-            this.numOfPoints = GetDefaultValue(defaulst_value.number_of_points, 1);
-            this.RBW = GetDefaultValue(defaulst_value.rbw, -10);
-            this.txPort = GetDefaultValue(defaulst_value.tx_port, 1);
-            this.powerLevel = GetDefaultValue(defaulst_value.power_level, -10);
-            this.numOfPorts = GetDefaultValue(defaulst_value.num_of_ports, 1);
-            this.numOfRecording = GetDefaultValue(defaulst_value.num_of_recording, 1);
-            this.enablLogger = GetDefaultValue(defaulst_value.enable_logger, false);
+            this.writeFormat = (default_value.write_format != null && default_value.write_format.value == "mat") ? Wrapper.WriteFormat.VNAKIT_MAT_FORMAT : Wrapper.WriteFormat.VNAKIT_CSV_FORMAT;
+            this.outputPath = GetDefaultValue(default_value.output_path, "C:\\temp");
+            this.startFreq = GetDefaultValue(default_value.start_freq, 50);
+            this.stopFreq = GetDefaultValue(default_value.stop_freq, 6000);
+            this.numOfPoints = GetDefaultValue(default_value.number_of_points, 1);
+            this.RBW = GetDefaultValue(default_value.rbw, -10);
+            this.txPort = GetDefaultValue(default_value.tx_port, 1);
+            this.powerLevel = GetDefaultValue(default_value.power_level, -10);
+            this.numOfPorts = GetDefaultValue(default_value.num_of_ports, 1);
+            this.numOfRecording = GetDefaultValue(default_value.num_of_recording, 1);
+            this.enablLogger = GetDefaultValue(default_value.enable_logger, false);
             // Ports ignores the configuration and is always 1 to 6.
             Ports = new int[] { 1, 2, 3, 4, 5, 6 }; // hard code
         }

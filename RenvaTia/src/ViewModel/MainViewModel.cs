@@ -117,16 +117,16 @@ namespace RenvaTia.ViewModel
 
         #region FreqStepSize
 
-        private double _FreqStepsSize;
+        private double _FreqStepSize;
         public double FreqStepSize
         {
             get
             {
-                return _FreqStepsSize;
+                return _FreqStepSize;
             }
             set
             {
-                _FreqStepsSize = value;
+                _FreqStepSize = value;
                 RaisePropertyChanged(nameof(FreqStepSize));
             }
         }
@@ -774,20 +774,20 @@ namespace RenvaTia.ViewModel
             get { return !string.IsNullOrEmpty(ErrorMsg); }
         }
 
-        private bool enabelLogger;
+        private bool enableLogger;
         public bool EnableLogger
         {
             get
             {
-                return enabelLogger;
+                return enableLogger;
             }
             set
             {
-                enabelLogger = value;
+                enableLogger = value;
                 // Both branches reset the log4net configuration. When enabled, it is reloaded from
                 // the application's XML config, and the device log goes to DevLog.txt under the
                 // common application data folder.
-                if (enabelLogger == false)
+                if (enableLogger == false)
                 {
                     LogManager.GetRepository().ResetConfiguration();
                 }

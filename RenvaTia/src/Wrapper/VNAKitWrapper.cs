@@ -44,19 +44,19 @@ namespace RenvaTia.Wrapper
         /// Maps by member name, not numeric value, so Enum.Parse throws ArgumentException if the
         /// kit returns a name this enum lacks.
         /// </summary>
-        public VNAKIT_RESULT VnaKitResult2Warpper(VNAKit.VNAKIT_RESULT status)
+        public VNAKIT_RESULT VnaKitResult2Wrapper(VNAKit.VNAKIT_RESULT status)
         {
             return (VNAKIT_RESULT)Enum.Parse(typeof(VNAKIT_RESULT), status.ToString());
         }
 
         public VNAKIT_RESULT SetConfigFile(string settingsFolder)
         {
-            return VnaKitResult2Warpper(VNAKit.VNAKit.SetConfigFile(settingsFolder));
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.SetConfigFile(settingsFolder));
         }
 
         public VNAKIT_RESULT Init()
         {
-            return VnaKitResult2Warpper(VNAKit.VNAKit.Init());
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.Init());
         }
 
 		/// <summary>
@@ -85,12 +85,12 @@ namespace RenvaTia.Wrapper
             var res = VNAKit.VNAKit.ValidateSettings(VNAKitSettings);
             if (res != VNAKit.VNAKIT_SETTINGS_STATUS.VNAKIT_SETTINGS__VALID)
                 log.Error($"Validation failed !!! - {res.ToString()}");
-            return VnaKitResult2Warpper(VNAKit.VNAKit.ApplySettings(VNAKitSettings));
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.ApplySettings(VNAKitSettings));
 		}
 
         public VNAKIT_RESULT Record()
         {
-            return VnaKitResult2Warpper(VNAKit.VNAKit.Record());
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.Record());
         }
 
         public VNAKIT_RESULT WriteRecording(string outDir, WriteFormat format)
@@ -98,17 +98,17 @@ namespace RenvaTia.Wrapper
             // Converted by name, so both WriteFormat enums must keep the same member names or
             // Enum.Parse throws.
             VNAKit.WriteFormat _format = (VNAKit.WriteFormat)Enum.Parse(typeof(VNAKit.WriteFormat), format.ToString());
-            return VnaKitResult2Warpper(VNAKit.VNAKit.WriteRecording(outDir, _format));
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.WriteRecording(outDir, _format));
         }
 
         public VNAKIT_RESULT Shutdown()
         {
-            return VnaKitResult2Warpper(VNAKit.VNAKit_Hidden.Shutdown());
+            return VnaKitResult2Wrapper(VNAKit.VNAKit_Hidden.Shutdown());
         }
 
         public VNAKIT_RESULT EnterStandbyMode()
         {
-            return VnaKitResult2Warpper(VNAKit.VNAKit.EnterStandbyMode());
+            return VnaKitResult2Wrapper(VNAKit.VNAKit.EnterStandbyMode());
         }
 
         public void EnableLogger(string apiLogPath)
